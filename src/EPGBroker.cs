@@ -15,6 +15,7 @@ namespace EPGBrokerService
         /// </summary>
         private static Timer timerFirst = new Timer(Constants.CONST_FIRSTTIMERINTERVAL);
         private static Timer timerSecond = new Timer();
+        private static bool stopped;
         IContainer components = null;
 
         protected override void Dispose(bool disposing)
@@ -54,6 +55,7 @@ namespace EPGBrokerService
         {
             try
             {
+                stopped = false;
                 Logs.WriteDebugLog("==================================================================================================", DebugLogType.Error);
                 Logs.WriteDebugLog("Service::EPGBroker::OnStart", DebugLogType.Error);
 
@@ -158,8 +160,8 @@ namespace EPGBrokerService
 
                 Logs.WriteDebugLog("Service::EPGBroker::timerSecond_Elapsed", DebugLogType.Error);
                 // timerFirst is stopped for the whole update so the config check cannot restart or
-                // re-time timerSecond while a download is in progress; the finally block always
-                // starts it again, even when a check below throws.
+                // re-time timerSecond while a download is in progress; the finally block starts it
+                // again, even when a check below throws, unless the service has stopped.
                 timerFirst.Stop();                
                 Logs.WriteDebugLog("Service::EPGBroker::timerSecond_Elapsed::RoviSession.GetServerAccessInstance", DebugLogType.Error);
                 ServerAccess serverAccess = RoviSession.GetServerAccessInstance;
@@ -190,7 +192,7 @@ namespace EPGBrokerService
             finally
             {
                 Logs.WriteDebugLog("Service::EPGBroker::timerSecond_Elapsed::timerFirst.Start()", DebugLogType.Error);
-                timerFirst.Start();
+                if (!stopped) timerFirst.Start();
                 Logs.WriteDebugLog("==================================================================================================", DebugLogType.Error);
             }
         }
@@ -202,6 +204,7 @@ namespace EPGBrokerService
         {
             // Stopping timerFirst first prevents a late config check from starting timerSecond
             // again after it has been stopped.
+            stopped = true;
             timerFirst.Stop();
             timerSecond.Stop();
         }
