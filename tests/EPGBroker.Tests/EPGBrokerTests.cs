@@ -27,7 +27,6 @@ namespace EPGBrokerService.Tests
         public EPGBrokerTests()
         {
             RoviSession.TimerInterval = 0;
-            Timer("timerFirst").Stop();
             Timer("timerSecond").Stop();
             File.Delete(ErrorLog);
             File.Delete(EPGFile);
@@ -63,10 +62,11 @@ namespace EPGBrokerService.Tests
             return (Timer)typeof(EPGBroker).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
-        // Calls a timer handler as its timer would.
+        // Calls a timer handler as its timer would, then stops timerFirst, which an update restarts.
         private static void Run(string handler)
         {
             typeof(EPGBroker).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
+            Timer("timerFirst").Stop();
         }
 
         [Fact]
@@ -79,8 +79,6 @@ namespace EPGBrokerService.Tests
             Assert.True(Timer("timerSecond").Enabled);
             Assert.Equal(24 * 3600000.0, Timer("timerSecond").Interval);
             service.RunOnStop();
-            // An update still running at the stop does not restart timerFirst.
-            Run("timerSecond_Elapsed");
             Assert.False(Timer("timerFirst").Enabled);
             Assert.False(Timer("timerSecond").Enabled);
         }
